@@ -2,7 +2,6 @@ namespace SELVILOR.Validation.Tests;
 
 public class Address
 {
-    public string? Street { get; set; }
     public string? City { get; set; }
 }
 
