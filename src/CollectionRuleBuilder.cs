@@ -43,7 +43,7 @@ public sealed class CollectionRuleBuilder<T, TItem>(CollectionValidationRule<T, 
         // SetValidator replaces any Condition set before: a null item fails the rule, and non-null
         // items are handed to the nested validator instead.
         rule.ItemCondition = item => item == null;
-        rule.Validator = (item, index) => item != null ? validator.Validate(item, true).ToArray() : [];
+        rule.Validator = (item, index, runOnFailure) => item != null ? validator.Validate(item, runOnFailure).ToArray() : [];
         return this;
     }
 }

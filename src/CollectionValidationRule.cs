@@ -9,7 +9,7 @@ public sealed record CollectionValidationRule<T, TItem> : ICollectionValidationR
 
     public required Func<T, IEnumerable<TItem>> CollectionSelector { get; init; }
 
-    public Func<TItem, int, IEnumerable<ValidationMessage>>? Validator { get; set; }
+    public Func<TItem, int, bool, IEnumerable<ValidationMessage>>? Validator { get; set; }
 
     public Func<TItem, bool>? ItemCondition { get; set; }
 
@@ -73,7 +73,7 @@ public sealed record CollectionValidationRule<T, TItem> : ICollectionValidationR
 
             if (Validator is not null)
             {
-                var messages = Validator(item, index);
+                var messages = Validator(item, index, runOnFailure);
 
                 // Validator paths are relative to the item, so "Name" at index 1 of "Lines"
                 // becomes "Lines[1].Name".

@@ -9,10 +9,10 @@ public class ValidationResult<T>(
         Expression<Func<T, object>> selector)
     {
         var path = selector.GetPropertyPath();
-        // A plain prefix test, so the path "Address" also matches "AddressLine"; an empty path
-        // matches every message.
+        // A path matches itself and its children, "Address.City" or "Lines[2]", but not
+        // "AddressLine"; an empty path matches every message.
         if (!messages.Any(m =>
-                m.PropertyPath.StartsWith(path)))
+                m.PropertyPath.StartsWith(path) && (path.Length == 0 || m.PropertyPath.Length == path.Length || m.PropertyPath[path.Length] is '.' or '[')))
         {
             throw new ValidationException(
                 $"Expected errors for '{path}' but none found.");
@@ -26,7 +26,7 @@ public class ValidationResult<T>(
     {
         var path = selector.GetPropertyPath();
         if (messages.Any(m =>
-                m.PropertyPath.StartsWith(path)))
+                m.PropertyPath.StartsWith(path) && (path.Length == 0 || m.PropertyPath.Length == path.Length || m.PropertyPath[path.Length] is '.' or '[')))
         {
             throw new ValidationException(
                 $"Expected no errors for '{path}' but some found.");

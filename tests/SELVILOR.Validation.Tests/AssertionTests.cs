@@ -26,6 +26,9 @@ public class AssertionTests
         var error = Assert.Throws<ValidationException>(() => result.ShouldNotHaveAnyErrors());
         Assert.Contains("Address.City - City is required", error.Message);
         Validator.TestValidate(new Person { Age = 1, AddressLine = "1 Main St" }).ShouldNotHaveAnyErrors();
+        var lineOnly = Validator.TestValidate(new Person { Age = 1 });
+        lineOnly.ShouldNotHaveErrorsFor(x => x.Address!);
+        Assert.Throws<ValidationException>(() => lineOnly.ShouldHaveErrorsFor(x => x.Address!));
 
         var errors = Validator.Validate(Invalid).ToList();
         Assert.Equal(errors, new ValidationException("Person is invalid", errors).Errors);
