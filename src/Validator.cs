@@ -108,9 +108,9 @@ public abstract class Validator<T> : IValidator<T>
         }
 
         // Collection rules always run after all property rules, so their messages come last.
-        foreach (var collectionRule in _collectionRules.SelectMany(collectionRule => collectionRule.Validate(model, runOnFailure)))
+        foreach (var message in _collectionRules.SelectMany(collectionRule => collectionRule.Validate(model, runOnFailure)))
         {
-            yield return collectionRule;
+            yield return message;
         }
     }
 }
