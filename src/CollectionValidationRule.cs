@@ -1,6 +1,3 @@
-using System.Diagnostics.CodeAnalysis;
-using System.Runtime.CompilerServices;
-
 namespace SELVILOR.Validation;
 
 public sealed record CollectionValidationRule<T, TItem> : ICollectionValidationRule<T>
