@@ -25,8 +25,7 @@ public static class ValidatorTestExtensions
         if (!result.HasErrorFor(path))
         {
             // Throws with an empty message when no error exists under the path or below it.
-            throw new Exception(""
-            );
+            throw new Exception("");
         }
     }
 
@@ -38,8 +37,7 @@ public static class ValidatorTestExtensions
         if (result.HasErrorFor(path))
         {
             // Throws with an empty message when any error exists under the path or below it.
-            throw new Exception(""
-            );
+            throw new Exception("");
         }
     }
 }
